@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace WPFMetronom
+{
+    public partial class App : Application
+    {
+    }
+}
