@@ -1618,22 +1618,23 @@ namespace WPFMetronom
         }
 
         /// <summary>
-        /// The post-decrement stores the slider value before it drops by 1. The loop goes on
-        /// clicking once per second until it reads 0, and then playing starts on this same thread.
+        /// The pre-decrement stores the slider value after it drops by 1, so N seconds give N
+        /// clicks once per second. The loop ends when it reads 0 or Stop clears mbPlaying, and
+        /// playing then starts on this same thread only if mbPlaying is still set.
         /// </summary>
         private void CountdownPrePlay()
         {
             int sliderValue = 0; 
             // работа с CoutDownSliderm => останавливска после его завершения и после этого обращаемся к процедуре Play.
             sliderValue = this.ReturnSliderValue(sliderCountdown);
-            while (sliderValue > 0)
+            while (sliderValue > 0 && mbPlaying)
             {
                 sliderCountdown.Dispatcher.Invoke(DispatcherPriority.Normal,
                             (Action)delegate() // this is a anonymous delegates. action without name
                             {
                                 Slider slider = this.sliderCountdown;
 
-                                sliderValue = (int)slider.Value--;
+                                sliderValue = (int)--slider.Value;
 
                             });
 
@@ -1641,7 +1642,8 @@ namespace WPFMetronom
                 Thread.Sleep(1000);
             }
 
-            DescretePlay();
+            if (mbPlaying)
+                DescretePlay();
         }
 
         /// <summary>
