@@ -17,6 +17,12 @@ namespace WPFMetronom
         // vaiables for control
         private bool mbPlaying;
         /// <summary>
+        /// Raised on every Start. Each play thread keeps the number its play began with and stops
+        /// once it no longer matches, so a thread still asleep when Stop and a new Start set
+        /// mbPlaying true again does not run on beside the new play.
+        /// </summary>
+        private int miPlayId;
+        /// <summary>
         /// Stays false while InitializeComponent runs, because the XAML sets slider values and
         /// check states that raise these handlers before every named control exists. Each handler
         /// skips its work until the constructor sets this to true.
@@ -284,6 +290,7 @@ namespace WPFMetronom
                 if (!mbPlaying)//if play is stoped than start game
                 {
                     mbPlaying = true;
+                    int playId = ++miPlayId;
                     this.buttonStart.Content = "Стоп";
 
                     // Takes a snapshot of the current settings so that EndGame can restore them
@@ -299,7 +306,7 @@ namespace WPFMetronom
                     // blocks.
                     if (checkBoxCountdown.IsChecked.Value)//check on count down in future
                     {
-                        pps = () => { CountdownPrePlay(); };
+                        pps = () => { CountdownPrePlay(playId); };
 
                         Thread th = new Thread(pps);
 
@@ -311,7 +318,7 @@ namespace WPFMetronom
                     else
                     {
                         //start player
-                        exp = () => { DescretePlay(); };
+                        exp = () => { DescretePlay(playId); };
 
                         Thread th = new Thread(exp);
 
@@ -334,7 +341,8 @@ namespace WPFMetronom
                     EndGame();
 
                     // Join(0) returns at once and does not wait for the player thread to finish.
-                    mtThreadPlayer.Join(0);
+                    // Only simple play sets the player thread, so it may still be null here.
+                    mtThreadPlayer?.Join(0);
                     // Only the timed simple mode starts the worker. In the other modes the cancel
                     // request has nothing to stop.
                     moWorker.CancelAsync();
@@ -716,6 +724,8 @@ namespace WPFMetronom
         /// </summary>
         private void worker_DoWork(object sender, DoWorkEventArgs e)
         {
+            int playId = miPlayId;
+            e.Result = playId;
             if (!moWorker.CancellationPending)
             {
                 try
@@ -739,7 +749,7 @@ namespace WPFMetronom
 
                         int i = length;
 
-                        while (i > 0 && mbPlaying)
+                        while (i > 0 && IsPlaying(playId))
                         {
                             if (moWorker.CancellationPending == true)
                             {
@@ -765,9 +775,12 @@ namespace WPFMetronom
                 finally
                 {
                     // When the timer runs out or fails, play stops. Interrupt wakes mtThreadPlayer
-                    // if it is in a sleep or a wait.
-                    this.mbPlaying = false;
-                    this.mtThreadPlayer.Interrupt();
+                    // if it is in a sleep or a wait. A play begun since is left running.
+                    if (playId == miPlayId)
+                    {
+                        this.mbPlaying = false;
+                        this.mtThreadPlayer.Interrupt();
+                    }
                 }
             }
             else//if this button was break by cancelation 
@@ -808,6 +821,10 @@ namespace WPFMetronom
         /// </summary>
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // A worker of an earlier play must not end the play that a new Start has begun.
+            if ((int)e.Result != miPlayId)
+                return;
+
             this.buttonStart.Dispatcher.Invoke(DispatcherPriority.Normal,
                             (Action)delegate() // this is a anonymous delegates. action without name
                             {
@@ -828,10 +845,8 @@ namespace WPFMetronom
         /// dispatcher. The extended variants block this thread until they finish and then call
         /// EndGame themselves.
         /// </summary>
-        private void DescretePlay()//start player
+        private void DescretePlay(int playId)//start player
         {
-            mbPlaying = true;
-
             //change output on the button StartOfForm
             this.buttonStart.Dispatcher.Invoke(DispatcherPriority.Normal,
                             (Action)delegate() // this is a anonymous delegates. action without name
@@ -885,6 +900,14 @@ namespace WPFMetronom
                                 paramTime = (int)sliderSimpleTimer.Value;
                             });
 
+
+                        // A worker that Stop cancelled ends within its one-second sleep, and
+                        // RunWorkerAsync throws while it is still busy, so this play waits for it
+                        // and goes on only if it has not been stopped meanwhile.
+                        while (this.moWorker.IsBusy && IsPlaying(playId))
+                            Thread.Sleep(10);
+                        if (!IsPlaying(playId))
+                            return;
 
                         // Play(speed, time) only starts the clicking thread. The time limit is
                         // enforced by the worker counting sliderSimpleTimer down to 0 and then
@@ -982,7 +1005,7 @@ namespace WPFMetronom
                                     // works after Loop mode swaps start and finish and negates
                                     // change. For example, 60 to 120 by 5 is followed by 120 to 60
                                     // by -5.
-                                    for (int s = startSpeed; s <= Math.Max(startSpeed, finishSpeed) && s >= Math.Min(startSpeed, finishSpeed) && mbPlaying; s += change)
+                                    for (int s = startSpeed; s <= Math.Max(startSpeed, finishSpeed) && s >= Math.Min(startSpeed, finishSpeed) && IsPlaying(playId); s += change)
                                     {
                                         // The lambda captures the loop variable s, so each new
                                         // thread reads s as it stands when that thread starts
@@ -1012,7 +1035,7 @@ namespace WPFMetronom
 
                                         // This holds each tempo for time+1 seconds, because hit
                                         // counts down from time to 0 inclusive.
-                                        for (int hit = time; hit >= 0 && mbPlaying; hit--)
+                                        for (int hit = time; hit >= 0 && IsPlaying(playId); hit--)
                                         {
 
                                             this.sliderTimeHit.Dispatcher.Invoke(DispatcherPriority.Normal,
@@ -1077,15 +1100,18 @@ namespace WPFMetronom
                                         r = repeatCount;
                                     }
 
-                                } while (r != -1 && mbPlaying);
+                                } while (r != -1 && IsPlaying(playId));
 
                                 // The saved settings are restored and the controls re-enabled,
-                                // whether the passes ended by repeat count or by Stop.
-                                EndGame();
+                                // whether the passes ended by repeat count or by Stop, unless a
+                                // new Start has begun another play since.
+                                if (playId == miPlayId)
+                                    EndGame();
                             }
                             catch (Exception ex)
                             {
-                                EndGame();
+                                if (playId == miPlayId)
+                                    EndGame();
                                 Logger.Log(ex);
                             }
                             #endregion Step, Timer
@@ -1139,7 +1165,7 @@ namespace WPFMetronom
 
                                     // This version only climbs. With a start tempo above the
                                     // finish, the body never runs.
-                                    for (int s = startSpeed; s <= finishSpeed && mbPlaying; s += change)
+                                    for (int s = startSpeed; s <= finishSpeed && IsPlaying(playId); s += change)
                                     {
                                         if (pps == null)
                                         {
@@ -1166,7 +1192,7 @@ namespace WPFMetronom
 
                                         // Each tempo lasts hit+1 beats. For example, at 120 bpm
                                         // each beat waits 60000/120 = 500 ms.
-                                        for (int h = hit; h >= 0 && mbPlaying; h--)
+                                        for (int h = hit; h >= 0 && IsPlaying(playId); h--)
                                         {
 
                                             this.sliderTimeHit.Dispatcher.Invoke(DispatcherPriority.Normal,
@@ -1217,13 +1243,15 @@ namespace WPFMetronom
                                         r = repeatCount;
                                     }
 
-                                } while (r != -1 && mbPlaying);
+                                } while (r != -1 && IsPlaying(playId));
 
-                                EndGame();
+                                if (playId == miPlayId)
+                                    EndGame();
                             }
                             catch (Exception ex)
                             {
-                                EndGame();
+                                if (playId == miPlayId)
+                                    EndGame();
                                 Logger.Log(ex);
                             }
                             #endregion
@@ -1256,8 +1284,9 @@ namespace WPFMetronom
                                     // This turns a number of parts into a tempo increment using
                                     // integer division. For example, 60 to 120 in 5 parts gives
                                     // |120-60|/5 = 12 bpm per step, which plays 60, 72, 84, 96,
-                                    // 108 and 120.
-                                    change = Math.Abs(finishSpeed - startSpeed) / change;
+                                    // 108 and 120. The increment is at least 1, so a range
+                                    // narrower than the parts, or equal tempos, still ends.
+                                    change = Math.Max(1, Math.Abs(finishSpeed - startSpeed) / change);
 
                                     time = this.ReturnSliderValue(this.sliderTimeHit);
 
@@ -1285,7 +1314,7 @@ namespace WPFMetronom
 
                                         pps = null;
 
-                                        for (int s = startSpeed; s <= finishSpeed && mbPlaying; s += change)
+                                        for (int s = startSpeed; s <= finishSpeed && IsPlaying(playId); s += change)
                                         {
                                             if (pps == null)
                                             {
@@ -1310,7 +1339,7 @@ namespace WPFMetronom
                                                 }
                                                      );
 
-                                            for (int hit = time; hit >= 0 && mbPlaying; hit--)
+                                            for (int hit = time; hit >= 0 && IsPlaying(playId); hit--)
                                             {
 
                                                 this.sliderTimeHit.Dispatcher.Invoke(DispatcherPriority.Normal,
@@ -1359,13 +1388,15 @@ namespace WPFMetronom
                                             r = repeatCount;
                                         }
 
-                                    } while (r != -1 && mbPlaying);
+                                    } while (r != -1 && IsPlaying(playId));
 
-                                    EndGame();
+                                    if (playId == miPlayId)
+                                        EndGame();
                                 }
                                 catch (Exception ex)
                                 {
-                                    EndGame();
+                                    if (playId == miPlayId)
+                                        EndGame();
                                     Logger.Log(ex);
                                 }
                                 #endregion Part, Timer
@@ -1393,8 +1424,9 @@ namespace WPFMetronom
                                     // This uses the same part-to-increment conversion as the timed
                                     // Part mode. For example, 60 to 100 in 3 parts gives 40/3 =
                                     // 13, which plays 60, 73, 86 and 99. The remainder means the
-                                    // finish tempo may never be reached exactly.
-                                    change = Math.Abs(finishSpeed - startSpeed) / change;
+                                    // finish tempo may never be reached exactly. As there, the
+                                    // increment is at least 1.
+                                    change = Math.Max(1, Math.Abs(finishSpeed - startSpeed) / change);
 
                                     hit = this.ReturnSliderValue(this.sliderTimeHit);
 
@@ -1422,7 +1454,7 @@ namespace WPFMetronom
 
                                         pps = null;
 
-                                        for (int s = startSpeed; s <= finishSpeed && mbPlaying; s += change)
+                                        for (int s = startSpeed; s <= finishSpeed && IsPlaying(playId); s += change)
                                         {
                                             if (pps == null)
                                             {
@@ -1447,7 +1479,7 @@ namespace WPFMetronom
                                                 }
                                                      );
 
-                                            for (int h = hit; h >= 0 && mbPlaying; h--)
+                                            for (int h = hit; h >= 0 && IsPlaying(playId); h--)
                                             {
 
                                                 this.sliderTimeHit.Dispatcher.Invoke(DispatcherPriority.Normal,
@@ -1498,13 +1530,15 @@ namespace WPFMetronom
                                             r = repeatCount;
                                         }
 
-                                    } while (r != -1 && mbPlaying);
+                                    } while (r != -1 && IsPlaying(playId));
 
-                                    EndGame();
+                                    if (playId == miPlayId)
+                                        EndGame();
                                 }
                                 catch (Exception ex)
                                 {
-                                    EndGame();
+                                    if (playId == miPlayId)
+                                        EndGame();
                                     Logger.Log(ex);
                                 }
 
@@ -1595,6 +1629,14 @@ namespace WPFMetronom
             return ret;
         }
 
+        /// <summary>
+        /// True while play is on and playId is still the number of the current play.
+        /// </summary>
+        private bool IsPlaying(int playId)
+        {
+            return mbPlaying && playId == miPlayId;
+        }
+
         private void DecreaseSliderValue(Slider slider)
         {
             slider.Dispatcher.Invoke(DispatcherPriority.Normal,
@@ -1620,14 +1662,14 @@ namespace WPFMetronom
         /// <summary>
         /// The pre-decrement stores the slider value after it drops by 1, so N seconds give N
         /// clicks once per second. The loop ends when it reads 0 or Stop clears mbPlaying, and
-        /// playing then starts on this same thread only if mbPlaying is still set.
+        /// playing then starts on this same thread only if this play is still the current one.
         /// </summary>
-        private void CountdownPrePlay()
+        private void CountdownPrePlay(int playId)
         {
             int sliderValue = 0; 
             // работа с CoutDownSliderm => останавливска после его завершения и после этого обращаемся к процедуре Play.
             sliderValue = this.ReturnSliderValue(sliderCountdown);
-            while (sliderValue > 0 && mbPlaying)
+            while (sliderValue > 0 && IsPlaying(playId))
             {
                 sliderCountdown.Dispatcher.Invoke(DispatcherPriority.Normal,
                             (Action)delegate() // this is a anonymous delegates. action without name
@@ -1642,8 +1684,8 @@ namespace WPFMetronom
                 Thread.Sleep(1000);
             }
 
-            if (mbPlaying)
-                DescretePlay();
+            if (IsPlaying(playId))
+                DescretePlay(playId);
         }
 
         /// <summary>
@@ -1669,13 +1711,15 @@ namespace WPFMetronom
         /// <summary>
         /// This clicks until mbPlaying is cleared or the thread is interrupted during its sleep.
         /// The interval is 60000/speed ms, so 60 bpm gives 1000 ms. speedSimple must not be 0. The
-        /// speed sliders start at 20.
+        /// speed sliders start at 20. The thread takes the play number as it starts, and stops once
+        /// a new Start has raised it.
         /// </summary>
         private void Play(int speedSimple)
         {
+            int playId = miPlayId;
             try
             {
-                while (mbPlaying)
+                while (IsPlaying(playId))
                 {
                     this.moSoundPlayer.PlayOnce();
                     // An interrupt arriving here throws ThreadInterruptedException, and the catch
@@ -1701,44 +1745,36 @@ namespace WPFMetronom
             // Each theme is added on top of the dictionaries already merged. WPF takes the last
             // merged dictionary that defines a key, so the most recently chosen theme wins.
             this.Resources.MergedDictionaries.Add(new ResourceDictionary() { Source = new System.Uri("Themes/BureauBlack.xaml", UriKind.RelativeOrAbsolute) });
-            // This flips the selected mode radio and the mode flag each time a theme is chosen.
-            this.ReverseRadioButton();
         }
 
         private void ThemeBureauBlue(object sender, RoutedEventArgs e)
         {
              this.Resources.MergedDictionaries.Add(new ResourceDictionary() { Source = new System.Uri("Themes/BureauBlue.xaml", UriKind.RelativeOrAbsolute) });
-             this.ReverseRadioButton();
         }
 
         private void ThemeExpressionDark(object sender, RoutedEventArgs e)
         {
              this.Resources.MergedDictionaries.Add(new ResourceDictionary() { Source = new System.Uri("Themes/ExpressionDark.xaml", UriKind.RelativeOrAbsolute) });
-             this.ReverseRadioButton();
         }
 
         private void ThemeExpressionLight(object sender, RoutedEventArgs e)
         {
              this.Resources.MergedDictionaries.Add(new ResourceDictionary() { Source = new System.Uri("Themes/ExpressionLight.xaml", UriKind.RelativeOrAbsolute) });
-             this.ReverseRadioButton();
         }
 
         private void ThemeShinyBlue(object sender, RoutedEventArgs e)
         {
             this.Resources.MergedDictionaries.Add(new ResourceDictionary() { Source = new System.Uri("Themes/ShinyBlue.xaml", UriKind.RelativeOrAbsolute) });
-            this.ReverseRadioButton();
         }
 
         private void ThemeShinyRed(object sender, RoutedEventArgs e)
         {
              this.Resources.MergedDictionaries.Add(new ResourceDictionary() { Source = new System.Uri("Themes/ShinyRed.xaml", UriKind.RelativeOrAbsolute) });
-             this.ReverseRadioButton();
         }
 
         private void ThemeWhistlerBlue(object sender, RoutedEventArgs e)
         {
              this.Resources.MergedDictionaries.Add(new ResourceDictionary() { Source = new System.Uri("Themes/WhistlerBlue.xaml", UriKind.RelativeOrAbsolute) });
-             this.ReverseRadioButton();
        
         }
 

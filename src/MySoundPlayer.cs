@@ -15,9 +15,8 @@ namespace WPFMetronom
         {
             try
             {
-                // The relative path is resolved against the current directory when the sound is
-                // loaded, not against the executable's folder.
-                string _resource = "metronome.wav"; 
+                // The sound is read from the executable's folder, whatever the current directory.
+                string _resource = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "metronome.wav"); 
                 mspPlayer = new SoundPlayer(_resource);
                 
                 

@@ -118,15 +118,15 @@ namespace WPFMetronom
             try
             {
                 PresetObj poTemp;
-                System.IO.FileStream fs = new System.IO.FileStream(sFileName,System.IO.FileMode.Open,System.IO.FileAccess.Read,System.IO.FileShare.Read);
-                System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-                // The binder limits deserialization to PresetObj, so the file cannot make the
-                // formatter build any other type.
-                bf.Binder = new PresetBinder();
-                poTemp = (PresetObj)bf.Deserialize(fs);
-                // The stream is closed only on success; if Deserialize throws, the handle stays
-                // open until finalization.
-                fs.Close();
+                // The stream is closed whether Deserialize succeeds or throws.
+                using (System.IO.FileStream fs = new System.IO.FileStream(sFileName,System.IO.FileMode.Open,System.IO.FileAccess.Read,System.IO.FileShare.Read))
+                {
+                    System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                    // The binder limits deserialization to PresetObj, so the file cannot make the
+                    // formatter build any other type.
+                    bf.Binder = new PresetBinder();
+                    poTemp = (PresetObj)bf.Deserialize(fs);
+                }
                 mbSimpleOrExtend = poTemp.mbSimpleOrExtend;
                 mbIsCountDownChecked = poTemp.mbIsCountDownChecked;
                 mbIsCountDownChecked = poTemp.mbIsCountDownChecked; 
