@@ -1105,13 +1105,11 @@ namespace WPFMetronom
                                 // The saved settings are restored and the controls re-enabled,
                                 // whether the passes ended by repeat count or by Stop, unless a
                                 // new Start has begun another play since.
-                                if (playId == miPlayId)
-                                    EndGame();
+                                EndGame(playId);
                             }
                             catch (Exception ex)
                             {
-                                if (playId == miPlayId)
-                                    EndGame();
+                                EndGame(playId);
                                 Logger.Log(ex);
                             }
                             #endregion Step, Timer
@@ -1245,13 +1243,11 @@ namespace WPFMetronom
 
                                 } while (r != -1 && IsPlaying(playId));
 
-                                if (playId == miPlayId)
-                                    EndGame();
+                                EndGame(playId);
                             }
                             catch (Exception ex)
                             {
-                                if (playId == miPlayId)
-                                    EndGame();
+                                EndGame(playId);
                                 Logger.Log(ex);
                             }
                             #endregion
@@ -1390,13 +1386,11 @@ namespace WPFMetronom
 
                                     } while (r != -1 && IsPlaying(playId));
 
-                                    if (playId == miPlayId)
-                                        EndGame();
+                                    EndGame(playId);
                                 }
                                 catch (Exception ex)
                                 {
-                                    if (playId == miPlayId)
-                                        EndGame();
+                                    EndGame(playId);
                                     Logger.Log(ex);
                                 }
                                 #endregion Part, Timer
@@ -1532,13 +1526,11 @@ namespace WPFMetronom
 
                                     } while (r != -1 && IsPlaying(playId));
 
-                                    if (playId == miPlayId)
-                                        EndGame();
+                                    EndGame(playId);
                                 }
                                 catch (Exception ex)
                                 {
-                                    if (playId == miPlayId)
-                                        EndGame();
+                                    EndGame(playId);
                                     Logger.Log(ex);
                                 }
 
@@ -1608,6 +1600,16 @@ namespace WPFMetronom
                     this.ShowExtend();
                 });
             }
+        }
+
+        /// <summary>
+        /// A play thread ends its play through this, so that an earlier play whose threads wake
+        /// after a new Start does not end the new one.
+        /// </summary>
+        private void EndGame(int playId)
+        {
+            if (playId == miPlayId)
+                EndGame();
         }
 
         #endregion
