@@ -1676,9 +1676,7 @@ namespace WPFMetronom
                 sliderCountdown.Dispatcher.Invoke(DispatcherPriority.Normal,
                             (Action)delegate() // this is a anonymous delegates. action without name
                             {
-                                Slider slider = this.sliderCountdown;
-
-                                sliderValue = (int)--slider.Value;
+                                sliderValue = (int)--this.sliderCountdown.Value;
 
                             });
 

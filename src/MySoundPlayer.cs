@@ -16,8 +16,7 @@ namespace WPFMetronom
             try
             {
                 // The sound is read from the executable's folder, whatever the current directory.
-                string _resource = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "metronome.wav"); 
-                mspPlayer = new SoundPlayer(_resource);
+                mspPlayer = new SoundPlayer(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "metronome.wav"));
                 
                 
             }
