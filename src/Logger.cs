@@ -29,7 +29,7 @@ namespace WPFMetronom
             // was never thrown; the foreach then throws.
             foreach (StackFrame sf in st.GetFrames())
             {
-                sb.AppendLine(Path.GetFileName(sf.GetFileName()) + " " + sf.GetFileLineNumber() + " " + sf.GetFileColumnNumber() + " " + sf.GetMethod()); ;
+                sb.AppendLine(Path.GetFileName(sf.GetFileName()) + " " + sf.GetFileLineNumber() + " " + sf.GetFileColumnNumber() + " " + sf.GetMethod());
             }
             mswStreamWriter.WriteLine(sb);
             // Flushing on every entry keeps the log complete if the process exits, since the

@@ -129,7 +129,6 @@ namespace WPFMetronom
                 }
                 mbSimpleOrExtend = poTemp.mbSimpleOrExtend;
                 mbIsCountDownChecked = poTemp.mbIsCountDownChecked;
-                mbIsCountDownChecked = poTemp.mbIsCountDownChecked; 
                 miSliderCountDown = poTemp.miSliderCountDown; 
                 miSliderSpeedSimple = poTemp.miSliderSpeedSimple; 
                 mbIsSimpleTimeChecked = poTemp.mbIsSimpleTimeChecked; 
